@@ -8,16 +8,19 @@ namespace Peru
 {
     public class Uri
     {
-        private readonly global::System.Uri m_Uri;
+        private readonly string m_sUri;
 
+        /// <summary>
+        /// An empty string is the empty URI, as the native path "" gives.
+        /// </summary>
         public Uri(string sUri)
         {
-            m_Uri = new global::System.Uri(sUri);
+            m_sUri = sUri.Length == 0 ? "" : new global::System.Uri(sUri).AbsoluteUri;
         }
 
         public string LocalPath
         {
-            get { return m_Uri.LocalPath; }
+            get { return m_sUri.Length == 0 ? "" : new global::System.Uri(m_sUri).LocalPath; }
         }
 
         public Uri ParentFolderURI
@@ -32,7 +35,7 @@ namespace Peru
 
         public override string ToString()
         {
-            return m_Uri.AbsoluteUri;
+            return m_sUri;
         }
     }
 
@@ -40,7 +43,7 @@ namespace Peru
     {
         public static Uri NativePathToUri(string sPath)
         {
-            return new Uri(new global::System.Uri(Path.GetFullPath(sPath)).AbsoluteUri);
+            return new Uri(sPath.Length == 0 ? "" : new global::System.Uri(Path.GetFullPath(sPath)).AbsoluteUri);
         }
 
         public static string UriToNativePath(Uri uri)
@@ -50,7 +53,7 @@ namespace Peru
 
         public static bool HasParentFolder(Uri uri)
         {
-            return Path.GetDirectoryName(uri.LocalPath) != null;
+            return uri.LocalPath.Length > 0 && Path.GetDirectoryName(uri.LocalPath) != null;
         }
 
         public static Uri GetParentFolderUri(Uri uri)
