@@ -1,4 +1,6 @@
 using BGR;
+using BGR.BaseClasses;
+using BGR.classes;
 using BGR.Controls;
 using BGR.ToolMenuPanels;
 using BGRemover;
@@ -148,7 +150,7 @@ namespace BGR
         private void UpdateBackgroundImage(bool bInvalidateVisual)
         {
             m_BackgroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 
-                (int)(Globals.ImageProcessor.ePixelSource.ps_MaskedTransparentBackground),
+                Globals.PictureIdMaskEditBackground,
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageWidth()),
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageHeight()));
 
@@ -166,7 +168,7 @@ namespace BGR
         private void UpdateForegroundImage(bool bInvalidateVisual)
         {
             m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 
-                (int)Globals.ImageProcessor.ePixelSource.ps_MaskedForegroundImage, 
+                Globals.PictureIdMaskEditForeground, 
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageWidth()),
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageHeight()));
 
@@ -182,7 +184,7 @@ namespace BGR
         private void UpdateUserMaskImage(bool bInvalidateVisual)
         {
             m_UserMaskImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 
-                (int)Globals.ImageProcessor.ePixelSource.ps_UserMaskImage, 
+                Globals.PictureIdMaskEditUserMask, 
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageWidth()),
                 BGR.classes.utils.common.roundToInt(m_PictureView.getImageHeight()));
 
@@ -322,7 +324,7 @@ namespace BGR
 
                 Boolean bMouseWheelForward = e.Delta * fMultiplicator > 0;
 
-                m_ParentEditorPanel.sendUserCommand(bMouseWheelForward ? Globals.EditorMessage.MouseWheelIncrease : Globals.EditorMessage.MouseWheelDecrease);
+                m_ParentEditorPanel.sendUserCommand(bMouseWheelForward ? Globals.EditorMessage.MouseWheelUp : Globals.EditorMessage.MouseWheelDown);
                 e.Handled = true;
             }
             else

@@ -348,8 +348,8 @@ namespace BGR
                     handleEditSettings();
                     return true;
 
-                case MainCommands.action_prev:
-                case MainCommands.action_next:
+                case MainCommands.wizard_back:
+                case MainCommands.wizard_next:
                     HandleWizardAction(command);
                     return true;
 
@@ -377,7 +377,7 @@ namespace BGR
                     return true;
 
 
-                case MainCommands.helpinfo:
+                case MainCommands.help:
                     ShowHelpAutomatic();
                     return true;
 
@@ -429,7 +429,7 @@ namespace BGR
 
                     ainet_result = Ash_Inet.Ash_Inet2.ainet_ProcessMenuItem(interopHelper.EnsureHandle(), (int)((ulong)command - (ulong)Globals.ainetprefix));
 
-                    if (ainet_result == Ash_Inet.Ash_Inet2.AinetResult.LEAVE_PROGRAM)
+                    if (ainet_result == Ash_Inet.Ash_Inet2.AinetResult.CloseApp)
                     {
                         Application.Current.Shutdown();
                     }

@@ -6,7 +6,6 @@ using System.Windows.Input;
 
 using Common;
 
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
 
 using BGR.classes;

@@ -159,7 +159,7 @@ namespace BGR.ToolMenuPanels
                 return;
             }
 
-            int nRes = m_LiveChangebackgroundActionHandler.UpdatebackgroundAction(m_BackgroundMode, m_sBackgroundImagePath, utils.common.roundToInt(m_data.Transparency), m_data.Blur, true, bForceBGUpdate);
+            int nRes = m_LiveChangebackgroundActionHandler.UpdatebackgroundAction(m_BackgroundMode, m_sBackgroundImagePath, classes.utils.common.roundToInt(m_data.Transparency), m_data.Blur, true, bForceBGUpdate);
 
             handleShowError(nRes);
         }

@@ -22,6 +22,7 @@ using Common.Logging;
 using Common.Logging.Interfaces;
 using System.Linq;
 using BGR.classes.utils;
+using BGR.BaseClasses;
 
 namespace BGR.classes
 {
@@ -199,7 +200,7 @@ namespace BGR.classes
             // The swap has to come before UpdatePts, which builds the handle rectangle from the
             // edited width and height.
             CorrectOverlayEditValues(nRotation);
-            m_PictureView.doUpdateImagesAndSize((int)EditorModes.em_ChangeBackground);
+            m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             UpdatePts();
             if (Math.Abs(m_fEditedOverlayWidth) > 1e-05)
             {
@@ -208,7 +209,7 @@ namespace BGR.classes
 
             // Creates a new foreground source from the processor's overlay image at the edited
             // size, rounded to whole pixels.
-            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), (int)ImageIDs.overlayImage, common.roundToInt(m_fEditedOverlayWidth), common.roundToInt(m_fEditedOverlayHeight));
+            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdChangeBackgroundFG, common.roundToInt(m_fEditedOverlayWidth), common.roundToInt(m_fEditedOverlayHeight));
             UpdatePicture();
 
             // Forces a full collection and waits for finalizers once the previous foreground
@@ -398,7 +399,7 @@ namespace BGR.classes
                 }
 
                 CorrectOverlayEditValues(0);
-                m_PictureView.doUpdateImagesAndSize((int)EditorModes.em_ChangeBackground);
+                m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
                 m_PictureView.doInvalidateVisual();
                 // Places corners 0 and 7 for the new mode; the other handles follow in UpdatePts
                 // further down.
@@ -454,12 +455,12 @@ namespace BGR.classes
             }
             if (nResult > 0)
             {
-                m_PictureView.doUpdateImagesAndSize((int)EditorModes.em_ChangeBackground);
+                m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             }
         
             // The foreground source is created only after both processor updates have succeeded,
             // so it always uses the final edited size.
-            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), (int)ImageIDs.overlayImage, common.roundToInt(m_fEditedOverlayWidth), common.roundToInt(m_fEditedOverlayHeight));
+            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdChangeBackgroundFG, common.roundToInt(m_fEditedOverlayWidth), common.roundToInt(m_fEditedOverlayHeight));
 
             GC.Collect();
             GC.WaitForPendingFinalizers();

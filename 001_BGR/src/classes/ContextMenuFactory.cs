@@ -37,7 +37,7 @@ namespace BGR.classes
 
         /// <summary>
         /// Fixed entries come first (settings, language, about), then the service items of type
-        /// atMenuMore. A service item whose command matches an entry already in the list is
+        /// Settings. A service item whose command matches an entry already in the list is
         /// skipped.
         /// </summary>
         public static ContextMenu CreateMoreMenu()
@@ -50,14 +50,14 @@ namespace BGR.classes
             addContextMenuItem(contextMenu, MainCommands.language, ref aCommmandsInMenu);
             addContextMenuItem(contextMenu, MainCommands.about, ref aCommmandsInMenu);
 
-            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuMore) > 0)
+            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.Settings) > 0)
             {
-                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuMore); i++)
+                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.Settings); i++)
                 {
                     AddAshInetMenuItem(contextMenu,
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuMore, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuMore, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuMore, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.Settings, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.Settings, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.Settings, i),
                         ref aCommmandsInMenu);
                 }
             }
@@ -78,26 +78,26 @@ namespace BGR.classes
             addContextMenuItem(contextMenu, MainCommands.feedback, ref aCommmandsInMenu);
             addSeparator(contextMenu);
 
-            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuHelp) > 0)
+            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.Help) > 0)
             {
-                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuHelp); i++)
+                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.Help); i++)
                 {
                     AddAshInetMenuItem(contextMenu,
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuHelp, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuHelp, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuHelp, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.Help, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.Help, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.Help, i),
                         ref aCommmandsInMenu);
                 }
             }
 
-            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuExtended) > 0)
+            if (Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.MyPelmerel) > 0)
             {
-                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuExtended); i++)
+                for (int i = 0; i < Ash_Inet.Ash_Inet2.ainet_GetMenuItemsCount(Ash_Inet.Ash_Inet2.AinetMenuType.MyPelmerel); i++)
                 {
                     AddAshInetMenuItem(contextMenu,
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuExtended, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuExtended, i),
-                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.atMenuExtended, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsID(Ash_Inet.Ash_Inet2.AinetMenuType.MyPelmerel, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsText(Ash_Inet.Ash_Inet2.AinetMenuType.MyPelmerel, i),
+                        Ash_Inet.Ash_Inet2.ainet_GetMenuItemsImagePNG(Ash_Inet.Ash_Inet2.AinetMenuType.MyPelmerel, i),
                         ref aCommmandsInMenu);
                 }
             }
@@ -125,7 +125,7 @@ namespace BGR.classes
         /// </summary>
         private static void AddAshInetMenuItem(ContextMenu contextMenu, Ash_Inet.Ash_Inet2.AinetMenuID nId, nint pCaption, nint IconPath  , ref List<MainCommands> aCommmandsInMenu )
         {
-            if (nId == Ash_Inet.Ash_Inet2.AinetMenuID.amSeparator)
+            if (nId == Ash_Inet.Ash_Inet2.AinetMenuID.Seperator)
             {
                 addSeparator(contextMenu);
                 return;
@@ -133,11 +133,6 @@ namespace BGR.classes
 
             try
             {
-                if (nId == Ash_Inet.Ash_Inet2.AinetMenuID.amDownCanvasLabFullScreen)
-                {
-                    return;
-                }
-
                 // Service IDs are shifted by Globals.ainetprefix into the MainCommands range. The
                 // duplicate check, the click dispatch and the enabled binding all use the shifted
                 // value.

@@ -1,12 +1,6 @@
-using Ash_Inet2.Interop;
-using BB.classes;
-using BB.classes.window;
 using BGR.classes;
-using BGR.views;
 using Common.Logging.Classes;
-using Interop.Ash_Inet2;
 using LangID2.Interop;
-using RemBG.utils;
 using System.ComponentModel;
 using System.Windows.Data;
 
@@ -88,37 +82,35 @@ namespace BGR.classes
 
             switch (command)
             {
-                case MainCommands.disabled:
+                case MainCommands.none:
                     {
                         binding = new Binding("Disabled");
                         break;
                     }
 
                 case MainCommands.openfile:
-                case MainCommands.open_recent:
-                case MainCommands.paste_image:
-                case MainCommands.open_sample:
                 case MainCommands.exitprogram:
-                case MainCommands.create_mask:
-                case MainCommands.normalize:
+                case MainCommands.ovl_mirror_h:
+                case MainCommands.ovl_mirror_v:
                 case MainCommands.ovl_rotate_l:
                 case MainCommands.ovl_rotate_r:
                 case MainCommands.language:
                 case MainCommands.settings:
                 case MainCommands.help:
-                case MainCommands.check_update:
-                case MainCommands.changelog:
                 case MainCommands.about:
+                case MainCommands.feedback:
+                case MainCommands.more:
+                case MainCommands.pelmerel:
                     {
                         binding = new Binding("Enabled");
                         break;
                     }
 
-                case MainCommands.zoom_scalein:
-                case MainCommands.zoom_scaleout:
+                case MainCommands.zoom_plus:
+                case MainCommands.zoom_minus:
                 case MainCommands.zoom_fit:
-                case MainCommands.show_background:
-                case MainCommands.show_foreground:
+                case MainCommands.editor_maskedit:
+                case MainCommands.editor_changeBackground:
                     {
                         binding = new Binding("FileAvailable");
                         break;

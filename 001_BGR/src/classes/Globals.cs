@@ -124,11 +124,11 @@ namespace BGR.classes
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuSettings.Settings", "General options...");
                 case MainCommands.language:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuSettings.Language", "Language...");
-                case MainCommands.zoomin:
+                case MainCommands.zoom_plus:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuView.ZoomIn", "Zoom in");
-                case MainCommands.zoomout:
+                case MainCommands.zoom_minus:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuView.ZoomOut", "Zoom out");
-                case MainCommands.zoomall:
+                case MainCommands.zoom_fit:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuView.ZoomAll", "Zoom all");
                 case MainCommands.openfile:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuFile.AddFile", "Add file...");
@@ -146,9 +146,9 @@ namespace BGR.classes
                     return Ash_Lang2.Interop.Lang._("BGR.MenuSettings", "Settings");
                 case MainCommands.ainet_activation:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuMyPelmerel", "MyPelmerel");
-                case MainCommands.mirror_horz:
+                case MainCommands.ovl_mirror_h:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MirrorHorz", "Mirror horizontally");
-                case MainCommands.mirror_vert:
+                case MainCommands.ovl_mirror_v:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MirrorVert", "Mirror vertically");
                 case MainCommands.ovl_rotate_l:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.RotateL", "Rotate left");
@@ -185,11 +185,11 @@ namespace BGR.classes
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuSettings.Settings", "General options...", target, property);
                 case MainCommands.language:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuSettings.Language", "Language...", target, property);
-                case MainCommands.zoomin:
+                case MainCommands.zoom_plus:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuView.ZoomIn", "Zoom in", target, property);
-                case MainCommands.zoomout:
+                case MainCommands.zoom_minus:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuView.ZoomOut", "Zoom out", target, property);
-                case MainCommands.zoomall:
+                case MainCommands.zoom_fit:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuView.ZoomAll", "Zoom all", target, property);
                 case MainCommands.openfile:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuFile.AddFile", "Add file...", target, property);
@@ -207,9 +207,9 @@ namespace BGR.classes
                     return Ash_Lang2.Interop.Lang._to("BGR.MenuSettings", "Settings", target, property);
                 case MainCommands.ainet_activation:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuMyPelmerel", "MyPelmerel", target, property);
-                case MainCommands.mirror_horz:
+                case MainCommands.ovl_mirror_h:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MirrorHorz", "Mirror horizontally", target, property);
-                case MainCommands.mirror_vert:
+                case MainCommands.ovl_mirror_v:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MirrorVert", "Mirror vertically", target, property);
                 case MainCommands.ovl_rotate_l:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.RotateL", "Rotate left", target, property);

@@ -1,6 +1,6 @@
 using System.Windows;
 using BGR;
-using Ash.Inet2;
+using Ash_Inet;
 using System.Windows.Media.Animation;
 using BGR.Controls;
 
@@ -41,6 +41,9 @@ namespace BGR.classes
         /// </summary>
         more = 1L << 12 | 1L << 4 | 1L << 0,
         pelmerel = 1L << 12 | 1L << 4 | 1L << 1,
+        problem_report = 1L << 60 | (long)Ash_Inet2.AinetMenuID.SendProblemreport,
+        ainet_settings = 1L << 60 | (long)Ash_Inet2.AinetMenuID.SettingsServiceChannel,
+        ainet_activation = 1L << 60 | (long)Ash_Inet2.AinetMenuID.InetMyPelmerel,
         ovl_mirror_h = 1L << 61 | 1L << 12 | 1L << 9 | 1L << 0,
         ovl_mirror_v = 1L << 61 | 1L << 12 | 1L << 9 | 1L << 1,
         ovl_rotate_l = 1L << 61 | 1L << 12 | 1L << 9 | 1L << 2,

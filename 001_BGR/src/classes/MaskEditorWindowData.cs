@@ -1,4 +1,3 @@
-using BGR.views;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 
