@@ -229,21 +229,36 @@ namespace BGR.classes
                     MainWindow.Instance.ShowHelpAutomatic();
                     break;
                 case "Right":
-                    // Arrow keys shift the whole rectangle by one unit; MoveEditMark applies that
-                    // offset to the positions in m_aLastMarkPoints and then pushes the rectangle
-                    // back inside the picture.
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X + 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    // Arrow keys shift the whole rectangle by one unit, as a short drag of the
+                    // centre handle does, and push it back inside the picture.
+                    MoveEditMarkByKey(new Vector(1, 0));
                     break;
                 case "Left":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X - 1, m_aEditMarks[0].pt.Y), new Vector(1, 0));
+                    MoveEditMarkByKey(new Vector(-1, 0));
                     break;
                 case "Up":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y - 1), new Vector(0, 1));
+                    MoveEditMarkByKey(new Vector(0, -1));
                     break;
                 case "Down":
-                    MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0, 1));
+                    MoveEditMarkByKey(new Vector(0, 1));
                     break;
             }
+        }
+
+        /// <summary>
+        /// Captures the current handles, moves them by the offset, releases the capture and tells
+        /// the processor the new place, as a finished move does.
+        /// </summary>
+        private void MoveEditMarkByKey(Vector offset)
+        {
+            for (int i = 0; i < m_nEditMarkCount; i++)
+            {
+                m_aLastMarkPoints[i] = m_aEditMarks[i].pt;
+            }
+            MoveEditMark(m_aEditMarks[0].pt, m_aEditMarks[0].pt + offset, offset);
+            EndEditMark();
+            m_PictureView.ImageProcessorObject().ChangeBackground_MoveOverlayImage(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y);
+            UpdatePicture();
         }
         public override Globals.editorMode EditorMode
         {
