@@ -865,8 +865,8 @@ namespace BGR
         }
 
         /// <summary>
-        /// With an editor active, every shortcut goes to the editor. Without one, only the zoom
-        /// shortcuts do anything, and F1, F5 and the arrow keys are ignored.
+        /// With an editor active, every shortcut goes to the editor first. The zoom shortcuts work
+        /// with or without one; without one, F1, F5 and the arrow keys are ignored.
         /// </summary>
         private void ShortCutsExecuted(object sender, ExecutedRoutedEventArgs e)
         {
@@ -875,7 +875,6 @@ namespace BGR
             if (m_ActualEditor != null)
             {
                 m_ActualEditor.ExecuteShortCut(sCommand);
-                return;
             }
             ShortCutsExecutedNormalMode(sCommand);
         }

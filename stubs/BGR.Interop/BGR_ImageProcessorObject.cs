@@ -916,9 +916,12 @@ namespace BGR.Interop.classes
             }
         }
 
+        /// <summary>
+        /// The live composition of the change-background editor counts as a new result.
+        /// </summary>
         public bool HasUnsavedChanges()
         {
-            return m_bUnsavedChanges;
+            return m_bUnsavedChanges || m_bChangeBackgroundActive;
         }
 
         #endregion history

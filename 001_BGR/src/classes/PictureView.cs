@@ -86,6 +86,8 @@ namespace BGR.classes
                 m_fImageWidth = m_Image.PixelWidth;
                 m_fImageHeight = m_Image.PixelHeight;
             }
+            // A new image size refits as a window size change does.
+            OnSizeChanged(null);
             InvalidateMeasure();
             InvalidateVisual();
         }
