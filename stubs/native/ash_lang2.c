@@ -91,22 +91,25 @@ static char *pathToUri(const char *sPath)
     return sUri;
 }
 
-/* Two letters, optionally a dash and a region of two to four letters or digits. */
+/* Two or three letters, then any dash-separated parts of one to eight letters or digits, as the system's
+ * languages give them ("de-de", "sr-latn-rs"). */
 static int isValidLanguageID(const char *s)
 {
-    if (!isalpha((unsigned char)s[0]) || !isalpha((unsigned char)s[1]))
+    size_t nLanguage = 0;
+    while (isalpha((unsigned char)s[nLanguage]))
+        nLanguage++;
+    if (nLanguage < 2 || nLanguage > 3)
         return 0;
-    if (s[2] == 0)
-        return 1;
-    if (s[2] != '-')
-        return 0;
-    size_t nRegion = strlen(s + 3);
-    if (nRegion < 2 || nRegion > 4)
-        return 0;
-    for (const char *p = s + 3; *p; p++)
+    for (const char *p = s + nLanguage; *p; )
     {
-        if (!isalnum((unsigned char)*p))
+        if (*p++ != '-')
             return 0;
+        size_t nPart = 0;
+        while (isalnum((unsigned char)p[nPart]))
+            nPart++;
+        if (nPart < 1 || nPart > 8)
+            return 0;
+        p += nPart;
     }
     return 1;
 }
