@@ -81,10 +81,5 @@ namespace LangID2.Interop
         {
             return m_sFullID.GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return m_sFullID;
-        }
     }
 }
