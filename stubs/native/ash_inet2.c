@@ -8,6 +8,9 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/stat.h>
+#ifdef _WIN32
+#define mkdir(sPath, nMode) mkdir(sPath)
+#endif
 
 #define AINET_FALSE 0
 #define AINET_TRUE 1
@@ -243,6 +246,8 @@ wchar16 *ainet_GetLogFolder(void)
     if (sBase == NULL || sBase[0] == 0)
     {
         sBase = getenv("TMPDIR");
+        if (sBase == NULL || sBase[0] == 0)
+            sBase = getenv("TEMP");
         if (sBase == NULL || sBase[0] == 0)
             sBase = "/tmp";
         sSub = "/ash_inet2/logs";

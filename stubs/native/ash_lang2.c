@@ -50,7 +50,8 @@ static char *dupString(const char *s)
     return sCopy;
 }
 
-/* A "file:" URI to its native path: "file://" stripped, %xx decoded; a plain path stays as it is. */
+/* A "file:" URI to its native path: "file://" stripped, and the slash before a drive letter ("/C:/"), %xx
+ * decoded; a plain path stays as it is. */
 static char *uriToPath(const char *sUri)
 {
     const char *p = sUri;
@@ -58,6 +59,8 @@ static char *uriToPath(const char *sUri)
         p += 7;
     else if (strncmp(p, "file:", 5) == 0)
         p += 5;
+    if (p != sUri && p[0] == '/' && isalpha((unsigned char)p[1]) && p[2] == ':')
+        p++;
     char *sPath = malloc(strlen(p) + 1);
     char *q = sPath;
     for (; *p; p++)
@@ -75,14 +78,15 @@ static char *uriToPath(const char *sUri)
     return sPath;
 }
 
-/* A native path to its "file:" URI, with every byte outside the plain set as %xx. */
+/* A native path to its "file:" URI, with every byte outside the plain set as %xx; a drive letter gets
+ * the slash before it ("file:///C:/"). */
 static char *pathToUri(const char *sPath)
 {
-    char *sUri = malloc(strlen(sPath) * 3 + 8);
-    char *q = sUri + sprintf(sUri, "file://");
+    char *sUri = malloc(strlen(sPath) * 3 + 9);
+    char *q = sUri + sprintf(sUri, sPath[0] != '/' ? "file:///" : "file://");
     for (const unsigned char *p = (const unsigned char *)sPath; *p; p++)
     {
-        if (isalnum(*p) || strchr("/-._~", *p) != NULL)
+        if (isalnum(*p) || strchr("/-._~:", *p) != NULL)
             *q++ = (char)*p;
         else
             q += sprintf(q, "%%%02X", *p);
