@@ -74,6 +74,7 @@ namespace BGR.Interop.classes
         private sbyte[] m_aPendingStrokes;
         private Color m_AddColor;
         private Color m_RemoveColor;
+        private bool m_bMaskEditActive = false;
 
         // change background
         private bool m_bChangeBackgroundActive = false;
@@ -202,13 +203,14 @@ namespace BGR.Interop.classes
                     return GetResultPixels(out nWidth, out nHeight);
 
                 case PIC_MASK_BACKGROUND:
+                    return m_aOriginal;
+
                 case PIC_MASK_FOREGROUND:
                     {
                         byte[] aPixels = (byte[])m_aOriginal.Clone();
                         for (int i = 0; i < m_nWidth * m_nHeight; i++)
                         {
-                            bool bForeground = m_aMask == null || m_aMask[i] != 0;
-                            if (bForeground != (nType == PIC_MASK_FOREGROUND))
+                            if (m_aMask != null && m_aMask[i] == 0)
                             {
                                 aPixels[i * 4 + 3] = 0;
                             }
@@ -264,10 +266,17 @@ namespace BGR.Interop.classes
         }
 
         /// <summary>
-        /// The last result; while the change-background editor is active, the live composition.
+        /// The last result; while the mask editor is active, the live cut-out, and while the
+        /// change-background editor is active, the live composition.
         /// </summary>
         private byte[] GetResultPixels(out int nWidth, out int nHeight)
         {
+            if (m_bMaskEditActive)
+            {
+                nWidth = m_nWidth;
+                nHeight = m_nHeight;
+                return GetCutout();
+            }
             if (m_bChangeBackgroundActive && m_aBackground != null)
             {
                 return Compose(out nWidth, out nHeight);
@@ -308,6 +317,7 @@ namespace BGR.Interop.classes
             m_AddColor = addColor;
             m_RemoveColor = removeColor;
             m_aPendingStrokes = null;
+            m_bMaskEditActive = true;
         }
 
         /// <summary>
@@ -472,6 +482,7 @@ namespace BGR.Interop.classes
         public void ObjectDetection_EndInitThreaded(IProgressWindow window, bool bBreak)
         {
             m_aPendingStrokes = null;
+            m_bMaskEditActive = false;
             if (bBreak || !IsValid())
             {
                 return;

@@ -234,15 +234,13 @@ namespace BGR.ToolMenuPanels
             {
                 m_MaskMode = m_MaskMode == Globals.MaskEditMode.Remove ? Globals.MaskEditMode.None : Globals.MaskEditMode.Remove;
                 radioButtonAdd.IsChecked = false;
-                if (m_MaskMode == Globals.MaskEditMode.None)
-                    radioButtonRemove.IsChecked = false;
+                radioButtonRemove.IsChecked = m_MaskMode == Globals.MaskEditMode.Remove;
             }
             else
             {
                 m_MaskMode = m_MaskMode == Globals.MaskEditMode.Add ? Globals.MaskEditMode.None : Globals.MaskEditMode.Add;
                 radioButtonRemove.IsChecked = false;
-                if (m_MaskMode == Globals.MaskEditMode.None)
-                    radioButtonAdd.IsChecked = false;
+                radioButtonAdd.IsChecked = m_MaskMode == Globals.MaskEditMode.Add;
             }
             startStopAnimation(m_MaskMode);
 
