@@ -206,17 +206,7 @@ namespace BGR.Interop.classes
                     return m_aOriginal;
 
                 case PIC_MASK_FOREGROUND:
-                    {
-                        byte[] aPixels = (byte[])m_aOriginal.Clone();
-                        for (int i = 0; i < m_nWidth * m_nHeight; i++)
-                        {
-                            if (m_aMask != null && m_aMask[i] == 0)
-                            {
-                                aPixels[i * 4 + 3] = 0;
-                            }
-                        }
-                        return aPixels;
-                    }
+                    return GetCutout();
 
                 case PIC_USER_MASK:
                     {
