@@ -34,7 +34,6 @@ namespace BGR.Tests
             AshInetManager.SetProductLang("fr-fr");
 
             Assert.EndsWith("/support?product=0815&lang=fr-fr", AshInetManager.MakeLinkTargetURLFromTarget("support", ""));
-            Assert.True(AshInetManager.OpenWebTargetInBrowser("support"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 /* Plain stand-in of the maker's internet SDK (ash_inet2.dll), a web service that can't be had: no network,
- * no channels, messages or analytics; its registration always answers unpaid and refuses. */
+ * no channels, messages or analytics; its registration always answers unpaid and refuses. Its web targets
+ * open in the system's browser. */
 #define _DEFAULT_SOURCE
 #include <ctype.h>
 #include <errno.h>
@@ -9,7 +10,12 @@
 #include <string.h>
 #include <sys/stat.h>
 #ifdef _WIN32
+#include <windows.h>
+#include <shellapi.h>
 #define mkdir(sPath, nMode) mkdir(sPath)
+#else
+#include <spawn.h>
+extern char **environ;
 #endif
 
 #define AINET_FALSE 0
@@ -226,11 +232,20 @@ char *ainet_MakeLinkTargetURLFromTarget(const wchar16 *wsTarget, const wchar16 *
     return makeUrlFromTarget(wsTarget, wsAdditionalParams);
 }
 
-/* There is no browser to open: the target's address is built and the call answers success. */
+/* Opens the target's address in the system's browser (ShellExecute on Windows, else xdg-open, not waited
+ * for); true when the browser was started. */
 int ainet_OpenWebTargetInBrowser2(const wchar16 *wsTarget, const wchar16 *wsAdditional)
 {
-    free(makeUrlFromTarget(wsTarget, wsAdditional));
-    return AINET_TRUE;
+    char *sUrl = makeUrlFromTarget(wsTarget, wsAdditional);
+#ifdef _WIN32
+    int bOpened = (INT_PTR)ShellExecuteA(NULL, "open", sUrl, NULL, NULL, SW_SHOWNORMAL) > 32;
+#else
+    pid_t nPid;
+    char *aArgs[] = { "xdg-open", sUrl, NULL };
+    int bOpened = posix_spawnp(&nPid, "xdg-open", NULL, NULL, aArgs, environ) == 0;
+#endif
+    free(sUrl);
+    return bOpened ? AINET_TRUE : AINET_FALSE;
 }
 
 int ainet_OpenWebTargetInBrowser(const wchar16 *wsTarget)
