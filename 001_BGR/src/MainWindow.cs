@@ -478,6 +478,7 @@ namespace BGR
                         catch (Exception ex)
                         {
                             log.Exception(ex);
+                            e.Result = -1;
                         }
 
                     };
@@ -1043,9 +1044,9 @@ namespace BGR
 
                     // Only the first selected file is opened, even with multiselect on.
                     setNewFile(filenames[0]);
-                    // Stores the full path of the first selected file under the last-folder key.
+                    // Stores the folder of the first selected file under the last-folder key.
                     // The next dialog uses it as InitialDirectory.
-                    StoreString(Globals.REG_OPENFILE_LASTFOLDER, filenames[0]);
+                    StoreString(Globals.REG_OPENFILE_LASTFOLDER, System.IO.Path.GetDirectoryName(filenames[0]));
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace BGR.Controls
             InitializeComponent();
 
             Percentage = 0;
-            Angle = Percentage * 360d;
+            Angle = Percentage * System.Math.PI * 2d - System.Math.PI;
             InvalidateVisual();
 
             // The image is loaded once from this assembly's resources and drawn at its own size

@@ -218,9 +218,8 @@ namespace BGR.ToolMenuPanels
             this.Visibility = Visibility.Visible;
             this.Focusable = true;
             this.Focus();
-            // Both animations are paused whatever mode was loaded. m_MaskMode itself keeps the
-            // loaded value.
-            startStopAnimation(Globals.MaskEditMode.None);
+            // The loaded mode's image is shown and enabled, so hovering replays it.
+            startStopAnimation(m_MaskMode);
             m_bBlocked = false;
             this.UpdateLayout();
         }

@@ -128,6 +128,8 @@ namespace BGR.classes
             if (nId == Ash_Inet.Ash_Inet2.AinetMenuID.Seperator)
             {
                 addSeparator(contextMenu);
+                Ash_Inet.Ash_Inet2.ainet_FreeWideString(pCaption);
+                Ash_Inet.Ash_Inet2.ainet_FreeWideString(IconPath);
                 return;
             }
 
@@ -139,6 +141,8 @@ namespace BGR.classes
                 MainCommands command = (MainCommands)nId + Globals.ainetprefix;
                 if (aCommmandsInMenu.Contains(command))
                 {
+                    Ash_Inet.Ash_Inet2.ainet_FreeWideString(pCaption);
+                    Ash_Inet.Ash_Inet2.ainet_FreeWideString(IconPath);
                     return;
                 }
 

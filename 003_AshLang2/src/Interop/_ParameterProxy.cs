@@ -8,7 +8,7 @@ namespace Ash_Lang2.Interop
     public class _ParameterProxy : FrameworkElement
     {
         public static readonly DependencyProperty KeyProperty
-            = DependencyProperty.Register("Key", typeof(string), typeof(_ParameterProxy), new PropertyMetadata(null));
+            = DependencyProperty.Register("Key", typeof(string), typeof(_ParameterProxy), new PropertyMetadata(null, OnUpdateTranslation));
 
         public static readonly DependencyProperty PlaceholderProperty
             = DependencyProperty.Register("Placeholder", typeof(string), typeof(_ParameterProxy), new PropertyMetadata(null, OnUpdateTranslation));
