@@ -412,7 +412,7 @@ namespace BGR
             // value goes to the ainet DLL, and subtracting the prefix equals clearing those bits.
             // This check comes before the editor prefix check, so a value carrying both prefixes
             // is treated as an ainet command.
-            if (((ulong)command & (ulong)Globals.ainetprefix) == (ulong)Globals.ainetprefix)
+            if (((ulong)command & Globals.ainetprefix) == Globals.ainetprefix)
             {
 
                 // problem_report carries the ainet prefix but is handled here, so it never reaches
@@ -425,9 +425,7 @@ namespace BGR
                 {
                     // pass on to ainet interop dll
                     WindowInteropHelper interopHelper = new WindowInteropHelper(this);
-                    Ash_Inet.Ash_Inet2.AinetResult ainet_result = 0;
-
-                    ainet_result = Ash_Inet.Ash_Inet2.ainet_ProcessMenuItem(interopHelper.EnsureHandle(), (int)((ulong)command - (ulong)Globals.ainetprefix));
+                    Ash_Inet.Ash_Inet2.AinetResult ainet_result = Ash_Inet.Ash_Inet2.ainet_ProcessMenuItem(interopHelper.EnsureHandle(), (int)((ulong)command - Globals.ainetprefix));
 
                     if (ainet_result == Ash_Inet.Ash_Inet2.AinetResult.CloseApp)
                     {
@@ -440,7 +438,7 @@ namespace BGR
 
             // Editor commands are dropped without effect when no editor is active. They never
             // reach the image processor below.
-            if (((ulong)command & (ulong)Globals.editorcommandprefix) == (ulong)Globals.editorcommandprefix)
+            if (((ulong)command & Globals.editorcommandprefix) == Globals.editorcommandprefix)
             {
                 if (m_ActualEditor != null)
                 {

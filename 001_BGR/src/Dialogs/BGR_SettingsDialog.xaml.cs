@@ -40,7 +40,7 @@ namespace BGR.Dialogs
         /// </summary>
         public int HandleShowModal()
         {
-            string dummy = Lang._("BGR.SettingsDlg.AutoRotateAndMirrorOnExif", "Automatically rotate and mirror images based on EXIF data");
+            Lang._("BGR.SettingsDlg.AutoRotateAndMirrorOnExif", "Automatically rotate and mirror images based on EXIF data");
 
             // Reset so that a reused instance never reports an earlier OK.
             m_bOk = false;

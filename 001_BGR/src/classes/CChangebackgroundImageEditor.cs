@@ -337,15 +337,6 @@ namespace BGR.classes
         /// </summary>
         public override int EndTool(bool bBreak)
         {
-            double fWidth = m_aEditMarks[7].pt.X - m_aEditMarks[0].pt.X;
-            double fHeight = m_aEditMarks[7].pt.Y - m_aEditMarks[0].pt.Y;
-
-            if (fWidth <= 0)
-            {
-                double fImageWidth = m_PictureView.getImageWidth();
-                double fImageHeight = m_PictureView.getImageHeight();
-            }
-
             try
             {
                 if (m_PictureView == null)
@@ -709,7 +700,7 @@ namespace BGR.classes
 
         private Vector sign(Vector v)
         {
-            return new Vector((double)0, (double)0) { X = sign(v.X), Y = sign(v.Y) };
+            return new Vector(sign(v.X), sign(v.Y));
         }
 
         /// <summary>

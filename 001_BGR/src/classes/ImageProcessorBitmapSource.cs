@@ -137,7 +137,7 @@ namespace BGR.classes
                 return;
 
             // Pinning keeps the array from moving while native code writes through ptr.
-            GCHandle pinnedPixels = GCHandle.Alloc((object)pixels, GCHandleType.Pinned);
+            GCHandle pinnedPixels = GCHandle.Alloc(pixels, GCHandleType.Pinned);
 
             IntPtr ptr = pinnedPixels.AddrOfPinnedObject();
             int arrayLength = pixels.Length;
