@@ -129,7 +129,7 @@ namespace BGR
             // init Cutting shapes stuff
             m_PictureView.ImageProcessorObject().ObjectDetection_Init( m_AddBrush.Color, m_RemoveBrush.Color);
 
-            m_PictureView.doUpdateImagesAndSize(1);
+            m_PictureView.doUpdateImagesAndSize(Globals.PictureIdModified);
             UpdateAllImages();
 
             m_PictureView.doInvalidateVisual();

@@ -1089,7 +1089,7 @@ namespace BGR
                 {
                     // A size change needs the full update. Otherwise only the modified image is
                     // redrawn.
-                    mainView.updateImagesAndSize(1);
+                    mainView.updateImagesAndSize(Globals.PictureIdModified);
                 }
                 else
                 {

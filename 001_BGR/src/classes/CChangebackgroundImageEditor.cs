@@ -653,7 +653,7 @@ namespace BGR.classes
                             // While the aspect ratio is kept, the edge-midpoint handles are
                             // neither drawn nor hit-tested, so only corners and centre can be
                             // grabbed.
-                            if (m_nAspectRatioMode != 0 && m_aEditMarks[i2].m_bOnlyForFreeEdit)
+                            if (m_nAspectRatioMode != aspectRatio.ar_none && m_aEditMarks[i2].m_bOnlyForFreeEdit)
                                 continue;
 
                             // The last handle is the centre and uses marker 4, or 5 while hovered;
@@ -1126,7 +1126,7 @@ namespace BGR.classes
             Point d = new Point(8 * m_PictureView.getScaleFactor(), 8 * m_PictureView.getScaleFactor());
             for (int i = 0; i < 8; i++)
             {
-                if (m_nAspectRatioMode != 0 && m_aEditMarks[i].m_bOnlyForFreeEdit)
+                if (m_nAspectRatioMode != aspectRatio.ar_none && m_aEditMarks[i].m_bOnlyForFreeEdit)
                     continue;
 
                 if (Math.Abs(pt.X - m_aEditMarks[i].pt.X) < d.X && Math.Abs(pt.Y - m_aEditMarks[i].pt.Y) < d.Y)
