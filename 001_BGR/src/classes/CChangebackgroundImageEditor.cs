@@ -67,8 +67,8 @@ namespace BGR.classes
         private enum editModes { em_all, em_LeftRight, em_UpDown, em_Move }
 
         /// <summary>
-        /// ar_image keeps the width/height ratio of the original overlay rect; ar_none is the zero
-        /// value, so tests of the form "!= 0" mean ar_image.
+        /// ar_image keeps the width/height ratio of the original overlay rect; ar_none leaves the
+        /// rectangle free.
         /// </summary>
         private enum aspectRatio { ar_none, ar_image }
 
