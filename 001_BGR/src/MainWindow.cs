@@ -1676,11 +1676,11 @@ namespace BGR
                     ((BGR.App)Application.Current).initLogs();
 
 
-                    int bPFunctionResult = CheckProgramInstallation();
+                    int nInstallationCheckResult = CheckProgramInstallation();
                     int nInstallLibsResult = 0;
                     // A positive installation check means first use. The non-modal notice stays
                     // open while the libraries install with mode 1.
-                    if (bPFunctionResult > 0)
+                    if (nInstallationCheckResult > 0)
                     {
                         // first use -> show installation notice
                         String info = Ash_Lang2.Interop.Lang._("BGR.Message.FirstUse", "Please wait while the application is getting ready for first use.");
@@ -1695,7 +1695,7 @@ namespace BGR
 
                     // A negative result from the check or the install ends the program. A file
                     // from the command line is opened only after both succeed.
-                    if ((bPFunctionResult < 0) || (nInstallLibsResult < 0))
+                    if ((nInstallationCheckResult < 0) || (nInstallLibsResult < 0))
                     {
                         String info = Ash_Lang2.Interop.Lang._("BGR.Reinstall", "The program was not installed correctly. Please reinstall.");
                         BGR_Messagebox messageBoxForm = new BGR_Messagebox(Ash_Lang2.Interop.Lang._("BGR.Error.Title", "Error"), info, BGR_Messagebox.MessageImage.Error, BGR_Messagebox.MessageButton.OK);

@@ -632,12 +632,12 @@ namespace BGR.classes
 
         public override void OnRender(DrawingContext dc, Size renderSize)
         {
-            ImageSource i = m_PictureView.Image();
-            if (i != null)
+            ImageSource imgSource = m_PictureView.Image();
+            if (imgSource != null)
             {
                 // The composed picture fills the picture rect, and the foreground is drawn on top
                 // of it.
-                dc.DrawImage(i, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
+                dc.DrawImage(imgSource, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
 
                 if (m_ForegroundImage != null)
                 {
@@ -648,22 +648,22 @@ namespace BGR.classes
 
                     if (OverlayEditable)
                     {
-                        for (int i2 = 0; i2 < m_aEditMarks.Count(); i2++)
+                        for (int i = 0; i < m_aEditMarks.Count(); i++)
                         {
                             // While the aspect ratio is kept, the edge-midpoint handles are
                             // neither drawn nor hit-tested, so only corners and centre can be
                             // grabbed.
-                            if (m_nAspectRatioMode != aspectRatio.ar_none && m_aEditMarks[i2].m_bOnlyForFreeEdit)
+                            if (m_nAspectRatioMode != aspectRatio.ar_none && m_aEditMarks[i].m_bOnlyForFreeEdit)
                                 continue;
 
                             // The last handle is the centre and uses marker 4, or 5 while hovered;
                             // the others use marker 0, or 1 while hovered.
                             int nSel = 0;
-                            if (i2 == m_aEditMarks.Count() - 1)
+                            if (i == m_aEditMarks.Count() - 1)
                             {
-                                nSel = i2 == m_nMouseItem ? 5 : 4;
+                                nSel = i == m_nMouseItem ? 5 : 4;
                             }
-                            else if (i2 == m_nMouseItem)
+                            else if (i == m_nMouseItem)
                             {
                                 nSel = 1;
                             }
@@ -671,8 +671,8 @@ namespace BGR.classes
                             // The marker's own rect is an offset and size around the handle point,
                             // multiplied by the view's scale factor.
                             dc.DrawImage(m_MouseMarkers[nSel].ImageSource, new Rect(
-                                m_aEditMarks[i2].pt.X + m_MouseMarkers[nSel].Rect.X * m_PictureView.getScaleFactor(),
-                                m_aEditMarks[i2].pt.Y + m_MouseMarkers[nSel].Rect.Y * m_PictureView.getScaleFactor(),
+                                m_aEditMarks[i].pt.X + m_MouseMarkers[nSel].Rect.X * m_PictureView.getScaleFactor(),
+                                m_aEditMarks[i].pt.Y + m_MouseMarkers[nSel].Rect.Y * m_PictureView.getScaleFactor(),
                                 m_MouseMarkers[nSel].Rect.Width * m_PictureView.getScaleFactor(),
                                 m_MouseMarkers[nSel].Rect.Height * m_PictureView.getScaleFactor()));
                         }

@@ -123,13 +123,13 @@ namespace BGR.classes
         /// Adds one item supplied by the online service. Any exception in the try block is
         /// swallowed, so the item is left out and building the menu goes on.
         /// </summary>
-        private static void AddAshInetMenuItem(ContextMenu contextMenu, Ash_Inet.Ash_Inet2.AinetMenuID nId, nint pCaption, nint IconPath  , ref List<MainCommands> aCommmandsInMenu )
+        private static void AddAshInetMenuItem(ContextMenu contextMenu, Ash_Inet.Ash_Inet2.AinetMenuID nId, nint pCaption, nint pIconPath  , ref List<MainCommands> aCommmandsInMenu )
         {
             if (nId == Ash_Inet.Ash_Inet2.AinetMenuID.Seperator)
             {
                 addSeparator(contextMenu);
                 Ash_Inet.Ash_Inet2.ainet_FreeWideString(pCaption);
-                Ash_Inet.Ash_Inet2.ainet_FreeWideString(IconPath);
+                Ash_Inet.Ash_Inet2.ainet_FreeWideString(pIconPath);
                 return;
             }
 
@@ -142,7 +142,7 @@ namespace BGR.classes
                 if (aCommmandsInMenu.Contains(command))
                 {
                     Ash_Inet.Ash_Inet2.ainet_FreeWideString(pCaption);
-                    Ash_Inet.Ash_Inet2.ainet_FreeWideString(IconPath);
+                    Ash_Inet.Ash_Inet2.ainet_FreeWideString(pIconPath);
                     return;
                 }
 
@@ -166,8 +166,8 @@ namespace BGR.classes
                 menuItem.SetBinding(MenuItem.IsEnabledProperty, MainWindow.Instance.getBindingFromCommand(command));
 
 
-                String sIcon = Marshal.PtrToStringUni(IconPath);
-                Ash_Inet.Ash_Inet2.ainet_FreeWideString(IconPath);
+                String sIcon = Marshal.PtrToStringUni(pIconPath);
+                Ash_Inet.Ash_Inet2.ainet_FreeWideString(pIconPath);
 
                 // A zero pointer gives a null string, so no icon is set. A non-null path must be
                 // an absolute URI: a relative one throws here, and the item is dropped before it
